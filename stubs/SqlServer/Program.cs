@@ -56,8 +56,7 @@ class Session(TcpClient client, string connectionString, Dictionary<string, Proc
     static long _transactionIds;
     readonly NetworkStream _net = client.GetStream();
     readonly SqliteConnection _db = new(connectionString);
-    readonly MemoryStream _reply = new();
-    BinaryWriter W => new(_reply, Encoding.Unicode, true);
+    readonly BinaryWriter _reply = new(new MemoryStream(), Encoding.Unicode);
     SqliteTransaction _transaction;
     long _transactionId;
 
@@ -101,7 +100,7 @@ class Session(TcpClient client, string connectionString, Dictionary<string, Proc
             switch (type)
             {
                 case 0x12: // prelogin: version, no encryption, no MARS
-                    W.Write(new byte[] { 0, 0, 16, 0, 6, 1, 0, 22, 0, 1, 4, 0, 23, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2, 0 });
+                    _reply.Write(new byte[] { 0, 0, 16, 0, 6, 1, 0, 22, 0, 1, 4, 0, 23, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2, 0 });
                     break;
                 case 0x10: // login: any credentials
                     Token(0xAD, w =>
@@ -248,7 +247,7 @@ class Session(TcpClient client, string connectionString, Dictionary<string, Proc
                 rows.Add(new object[reader.FieldCount]);
                 reader.GetValues(rows[^1]);
             }
-            var w = W;
+            var w = _reply;
             w.Write((byte)0x81);
             w.Write((ushort)kinds.Length);
             for (int i = 0; i < kinds.Length; i++)
@@ -321,7 +320,7 @@ class Session(TcpClient client, string connectionString, Dictionary<string, Proc
 
     void Done(byte token, ushort status, long count, ushort command = 0)
     {
-        var w = W;
+        var w = _reply;
         w.Write(token);
         w.Write(status);
         w.Write(command);
@@ -332,7 +331,7 @@ class Session(TcpClient client, string connectionString, Dictionary<string, Proc
     {
         var content = new MemoryStream();
         body(new BinaryWriter(content, Encoding.Unicode));
-        var w = W;
+        var w = _reply;
         w.Write(token);
         w.Write((ushort)content.Length);
         w.Write(content.ToArray());
@@ -347,8 +346,9 @@ class Session(TcpClient client, string connectionString, Dictionary<string, Proc
     // Sends the reply in packets of type 4, the last one marked end of message.
     void Send()
     {
-        var bytes = _reply.ToArray();
-        _reply.SetLength(0);
+        var reply = (MemoryStream)_reply.BaseStream;
+        var bytes = reply.ToArray();
+        reply.SetLength(0);
         int offset = 0;
         do
         {
