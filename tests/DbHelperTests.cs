@@ -65,6 +65,15 @@ namespace Selsaza.eBarn.Tests
                 db.RollbackTransaction();
                 Assert.Equal(1, Count(db, 111));
                 Assert.Equal(0, Count(db, 112));
+
+                db.BeginTransaction(IsolationLevel.ReadCommitted);
+                Insert(db, 114, "Read in transaction");
+                using (var reader = db.ExecuteQueryReturnDr("SELECT FirstName FROM UserProfile WHERE UserId = 114"))
+                {
+                    Assert.True(reader.Read());
+                }
+                db.CommitTransaction();
+                Assert.Equal(1, Count(db, 114));
             }
             using (var db = new DbHelper())
             {

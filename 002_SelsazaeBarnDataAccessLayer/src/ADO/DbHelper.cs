@@ -153,10 +153,10 @@ namespace Selsaza.eBarn.DataAccessLayer.ADO
         {
             using (SqlCommand cmd = CreateCommand(cmdText, cmdType, dbParams))
             {
-                // CloseConnection makes closing the reader also close the shared connection; the
-                // next command on this helper reopens it, but any open transaction is lost with
-                // it.
-                SqlDataReader result = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                // Outside a transaction, CloseConnection makes closing the reader also close the
+                // shared connection, and the next command on this helper reopens it; inside one the
+                // connection stays open so the transaction is kept.
+                SqlDataReader result = cmd.ExecuteReader(InTransaction ? CommandBehavior.Default : CommandBehavior.CloseConnection);
                 return result;
             }
         }
