@@ -23,24 +23,24 @@ namespace Selsaza.eBarn.Common.Web.Controllers
             {
                 // Reading TempData marks the entry for removal at the end of the request unless it
                 // is kept.
-                return this.TempData["_successMessage"] as string;
+                return this.TempData[CommonHelper.SuccessMessageKey] as string;
             }
 
             set
             {
                 // Add would throw on an existing key, so an existing entry is overwritten instead.
-                if (this.TempData.ContainsKey("_successMessage"))
+                if (this.TempData.ContainsKey(CommonHelper.SuccessMessageKey))
                 {
-                    this.TempData["_successMessage"] = value;
+                    this.TempData[CommonHelper.SuccessMessageKey] = value;
                 }
                 else
                 {
-                    this.TempData.Add("_successMessage", value);
+                    this.TempData.Add(CommonHelper.SuccessMessageKey, value);
                 }
 
                 // Setting a success notice drops any pending error so only one notice is carried
                 // to the next request.
-                this.TempData.Remove("_errorMessage");
+                this.TempData.Remove(CommonHelper.ErrorMessageKey);
             }
         }
 
@@ -51,23 +51,23 @@ namespace Selsaza.eBarn.Common.Web.Controllers
         {
             get
             {
-                return this.TempData["_errorMessage"] as string;
+                return this.TempData[CommonHelper.ErrorMessageKey] as string;
             }
 
             set
             {
-                if (this.TempData.ContainsKey("_errorMessage"))
+                if (this.TempData.ContainsKey(CommonHelper.ErrorMessageKey))
                 {
-                    this.TempData["_errorMessage"] = value;
+                    this.TempData[CommonHelper.ErrorMessageKey] = value;
                 }
                 else
                 {
-                    this.TempData.Add("_errorMessage", value);
+                    this.TempData.Add(CommonHelper.ErrorMessageKey, value);
                 }
 
                 // Setting an error notice drops any pending success notice, mirroring
                 // SuccessMessage.
-                this.TempData.Remove("_successMessage");
+                this.TempData.Remove(CommonHelper.SuccessMessageKey);
             }
         }
 
@@ -78,7 +78,7 @@ namespace Selsaza.eBarn.Common.Web.Controllers
         {
             get
             {
-                var result = this.TempData["_canClearMessage"];
+                var result = this.TempData[CommonHelper.CanClearMessageKey];
                 // A missing flag counts as true, so notices are clearable by default; a stored
                 // non-boolean string that is not "True" or "False" makes Convert.ToBoolean throw.
                 return result == null || Convert.ToBoolean(result, CultureInfo.CurrentCulture);
@@ -86,13 +86,13 @@ namespace Selsaza.eBarn.Common.Web.Controllers
 
             set
             {
-                if (this.TempData.ContainsKey("_canClearMessage"))
+                if (this.TempData.ContainsKey(CommonHelper.CanClearMessageKey))
                 {
-                    this.TempData["_canClearMessage"] = value;
+                    this.TempData[CommonHelper.CanClearMessageKey] = value;
                 }
                 else
                 {
-                    this.TempData.Add("_canClearMessage", value);
+                    this.TempData.Add(CommonHelper.CanClearMessageKey, value);
                 }
             }
         }
@@ -104,8 +104,8 @@ namespace Selsaza.eBarn.Common.Web.Controllers
         {
             // The clear flag is not checked here; callers decide whether to honour
             // CanClearMessage.
-            this.TempData.Remove("_successMessage");
-            this.TempData.Remove("_errorMessage");
+            this.TempData.Remove(CommonHelper.SuccessMessageKey);
+            this.TempData.Remove(CommonHelper.ErrorMessageKey);
         }
     }
 }
