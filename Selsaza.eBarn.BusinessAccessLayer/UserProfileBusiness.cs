@@ -11,8 +11,7 @@ namespace Selsaza.eBarn.BusinessAccessLayer
     {
         public override Result<int> Update(UserProfile data)
         {
-            // The cast selects the Update declared on DataAccess<UserProfile, int>.
-            return ((DataAccess<UserProfile, int>)_userProfileDataAccess).Update(data);
+            return _userProfileDataAccess.Update(data);
         }
 
         private readonly UserProfileDataAccess _userProfileDataAccess = new UserProfileDataAccess();
