@@ -156,8 +156,7 @@ namespace Selsaza.eBarn.DataAccessLayer.ADO
                 // Outside a transaction, CloseConnection makes closing the reader also close the
                 // shared connection, and the next command on this helper reopens it; inside one the
                 // connection stays open so the transaction is kept.
-                SqlDataReader result = cmd.ExecuteReader(InTransaction ? CommandBehavior.Default : CommandBehavior.CloseConnection);
-                return result;
+                return cmd.ExecuteReader(InTransaction ? CommandBehavior.Default : CommandBehavior.CloseConnection);
             }
         }
 
@@ -298,9 +297,8 @@ namespace Selsaza.eBarn.DataAccessLayer.ADO
             using (SqlCommand cmd = CreateCommand(commandText, commandType, dbParams))
             {
                 // ExecuteNonQuery returns the affected row count, or -1 when the procedure sets
-                // NOCOUNT ON or the statement changes no rows.
-                int result = cmd.ExecuteNonQuery();
-                return result;
+                // NOCOUNT ON or the statement is not an INSERT, UPDATE or DELETE.
+                return cmd.ExecuteNonQuery();
             }
         }
 
